@@ -73,7 +73,7 @@ namespace AlriVia
                 {
                     // Reached when the user name is filled but the password is empty or
                     // whitespace.
-                    this.errorText = this.lang.GetString("login_error_1", CultureInfo.CurrentCulture);
+                    this.errorText = this.lang.GetString("login_error_2", CultureInfo.CurrentCulture);
                     this.ShowAlert(this.errorText);
                     this.loginButton.Enabled = true;
                 }
@@ -81,7 +81,7 @@ namespace AlriVia
             else
             {
                 // Reached when the user name is empty or whitespace, whatever the password holds.
-                this.errorText = this.lang.GetString("login_error_2", CultureInfo.CurrentCulture);
+                this.errorText = this.lang.GetString("login_error_1", CultureInfo.CurrentCulture);
                 this.ShowAlert(this.errorText);
                 this.loginButton.Enabled = true;
             }

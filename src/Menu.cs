@@ -1573,6 +1573,10 @@ namespace AlriVia
         private void Menu_Load(object sender, EventArgs e)
         {
             this.ShowInTaskbar = false;
+            // This form only hosts the tray icon. Application.Run shows it after the constructor
+            // hid it, and a disabled form is never minimized under Mono, so it is hidden again
+            // once shown; its handle stays for Invoke.
+            this.BeginInvoke(new Action(this.Hide));
         }
 
         /// <summary>
@@ -1841,7 +1845,7 @@ namespace AlriVia
                 ToolStripMenuItem tarjetaCI = new ToolStripMenuItem();
                 tarjetaCI.Name = "userTarjetaItem";
                 tarjetaCI.Size = new System.Drawing.Size(180, 22);
-                tarjetaCI.Text = rm.GetString("menu_com_card");
+                tarjetaCI.Text = rm.GetString("menu_comp_card");
                 tarjetaCI.Click += new System.EventHandler(this.ComTarjetaItem_Click);
                 itemWeb[extra] = tarjetaCI;
             }
