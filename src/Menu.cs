@@ -383,9 +383,8 @@ namespace AlriVia
                 if (resultTotal["usr_hor_inicio"] != null && resultTotal["usr_hor_inicio_timestamp"] != null)
                 {
                     string timestampInicio = resultTotal["usr_hor_inicio_timestamp"].ToString();
-                    // The server timestamp is divided by 1000 before it replaces todayStartDate.
-                    // Example: 1700000123456 becomes 1700000123.
-                    this.todayStartDate = long.Parse(timestampInicio) / 1000;
+                    // The server timestamp is in Unix milliseconds, like todayStartDate.
+                    this.todayStartDate = long.Parse(timestampInicio);
                     this.SaveConfigValue("todayStartDate", this.todayStartDate.ToString());
                 }
 
