@@ -28,7 +28,30 @@ typedef struct
     pthread_t hilo;
 } Hook;
 
+typedef struct
+{
+    HookProc proc;
+    intptr_t mensaje;
+} Llamada;
+
 static int modulo;
+
+static void *Llamar(void *arg)
+{
+    Llamada *llamada = arg;
+    llamada->proc(0, llamada->mensaje, 0);
+    return NULL;
+}
+
+/* Mono attaches a thread that calls into managed code and waits for it when the program ends, so
+   each call runs on a short-lived thread of its own and the watching thread never enters. */
+static void Avisar(Hook *hook, intptr_t mensaje)
+{
+    Llamada llamada = { hook->proc, mensaje };
+    pthread_t hilo;
+    if (pthread_create(&hilo, NULL, Llamar, &llamada) == 0)
+        pthread_join(hilo, NULL);
+}
 
 static void *Vigilar(void *arg)
 {
@@ -49,7 +72,7 @@ static void *Vigilar(void *arg)
             for (i = 0; i < 32 && teclas[i] == 0; i++)
                 ;
             if (i < 32)
-                hook->proc(0, WM_KEYDOWN, 0);
+                Avisar(hook, WM_KEYDOWN);
         }
         else
         {
@@ -59,7 +82,7 @@ static void *Vigilar(void *arg)
             if (XQueryPointer(display, DefaultRootWindow(display), &raiz, &hijo, &x, &y, &xVentana, &yVentana, &mascara))
             {
                 if (ultimoX != -1 && (x != ultimoX || y != ultimoY))
-                    hook->proc(0, WM_MOUSEMOVE, 0);
+                    Avisar(hook, WM_MOUSEMOVE);
                 ultimoX = x;
                 ultimoY = y;
             }
