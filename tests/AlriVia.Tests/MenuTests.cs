@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using AlriVia.Properties;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AlriVia.Tests
+{
+    public class MenuTests : Prueba
+    {
+        private ToolStripMenuItem Item(string nombre)
+        {
+            return (ToolStripMenuItem)Campo(this.menu, nombre);
+        }
+
+        private static JObject ParadasDeHoy()
+        {
+            JObject dias = JObject.Parse(Settings.Default.diccionarioTiempoTotal);
+            return (JObject)dias[DateTime.Now.ToString("d-M-yyyy")]["diccionarioParadasDiarias"];
+        }
+
+        [Fact]
+        public void StartOpensLoginAndSetsTheRunEntryAndExitEndsTheProgram()
+        {
+            Settings.Default.UpgradeRequired = true;
+            Settings.Default.Save();
+            Thread programa = new Thread(() => Llamar(typeof(Program), "Main"));
+            programa.SetApartmentState(ApartmentState.STA);
+            programa.Start();
+
+            Esperar(() => Abierta<Login>() != null && Application.OpenForms.OfType<Menu>().Any());
+            Menu principal = Application.OpenForms.OfType<Menu>().Single();
+            Esperar(() => !principal.Visible);
+            Assert.False(Settings.Default.UpgradeRequired);
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey(RUN_KEY).GetValue("Melrator"));
+
+            principal.Invoke(new Action(() => Llamar(principal, "SalirItem_Click", principal, EventArgs.Empty)));
+            Assert.True(programa.Join(10000));
+        }
+
+        [Fact]
+        public void LoggedInMenuCreatesItsHooksAndCountsOnFromTheSavedSeconds()
+        {
+            SesionIniciada(segundos: 100);
+            this.menu = new Menu();
+
+            Assert.NotNull(Campo(this.menu, "globalKeyboardHook"));
+            Assert.NotNull(Campo(this.menu, "globalMouseHook"));
+            Assert.True(Item("horasTrabajadasToolStripMenuItem").Available);
+            Llamar(this.menu, "ActualizarMenuHors", this.menu, EventArgs.Empty);
+            Assert.Equal("Datos de hoy 00:01:41", Item("horasTrabajadasToolStripMenuItem").Text);
+        }
+
+        [Fact]
+        public void FiveMinutesWithoutInputRecordsABackdatedPauseAndStopsCounting()
+        {
+            SesionIniciada(segundos: 3600);
+            this.menu = new Menu();
+            long ultimaActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 301000;
+            this.menu.GetType().GetField("tiempoUltimaActividad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this.menu, ultimaActividad);
+
+            Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+
+            Assert.True((bool)Campo(this.menu, "estaEnParada"));
+            Assert.Equal("3300", Settings.Default.todaySeconds);
+            JObject parada = (JObject)ParadasDeHoy()[(ultimaActividad / 1000).ToString()];
+            Assert.Equal("Si", (string)parada["contieneRetraso"]);
+            Assert.Null(parada["paradaFinishDateTimestamp"]);
+            Llamar(this.menu, "ActualizarMenuHors", this.menu, EventArgs.Empty);
+            Assert.Equal(3300L, (long)Campo(this.menu, "todaySeconds"));
+        }
+
+        [Fact]
+        public void WindowsVersionIsTheCaptionOfThisMachine()
+        {
+            string caption = File.ReadLines("/etc/os-release").First(l => l.StartsWith("PRETTY_NAME=")).Substring(12).Trim('"');
+            string esperado = string.Join(" ", caption.Split(' ').Where(p => p != "Microsoft" && p != "Windows"));
+
+            Assert.Equal(esperado, Llamar(new RecogidaDatos(), "GetWindowsVersion"));
+        }
+
+        [Fact]
+        public void LogOutClearsTheSessionAndLogInStartsTrackingAgain()
+        {
+            this.servicio = new Servicio();
+            SesionIniciada();
+            this.menu = new Menu();
+
+            Llamar(this.menu, "LogoutItem_Click", this.menu, EventArgs.Empty);
+
+            Assert.Equal("", Settings.Default.usr_hash);
+            Assert.Equal("", Settings.Default.diccionarioTiempoTotal);
+            Assert.Null(Campo(this.menu, "globalKeyboardHook"));
+            Assert.False(((System.Windows.Forms.Timer)Campo(this.menu, "timerSincronizar")).Enabled);
+            Login login = Abierta<Login>();
+            Assert.NotNull(login);
+
+            ((TextBox)Campo(login, "userBox")).Text = "ana";
+            ((TextBox)Campo(login, "passBox")).Text = "ana123";
+            ((Button)Campo(login, "loginButton")).PerformClick();
+            Esperar(() => Abierta<InfoWindow>() != null);
+            Assert.True(((System.Windows.Forms.Timer)Campo(this.menu, "timerSincronizar")).Enabled);
+            Assert.NotNull(Campo(this.menu, "globalKeyboardHook"));
+        }
+
+        [Fact]
+        public void UpdatesShowTheStoreMessage()
+        {
+            this.menu = new Menu();
+
+            string texto = Mensaje(() => Llamar(this.menu, "UpdatesItem_Click", this.menu, EventArgs.Empty));
+
+            Assert.StartsWith("Esta versión es la versión de Microsoft Store", texto);
+        }
+
+        [Fact]
+        public void WebMenuShowsTheCardsTheLoginDataAllow()
+        {
+            SesionIniciada();
+            Settings.Default.usuario_ver_tarjeta = "S";
+            Settings.Default.usuario_empresa_ver_tarjeta = "S";
+            Settings.Default.usuario_empresa_hash = "e5a1c0de";
+            Settings.Default.usuario_grupo = "1";
+            this.menu = new Menu();
+            Assert.Equal(new[] { "TimeKeeper", "Panel de control", "Tarjeta de usuario", "Tarjeta de la empresa" },
+                Item("webItem").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+
+            Settings.Default.usuario_grupo = "2";
+            Assert.Equal(3, ((ToolStripMenuItem[])Llamar(this.menu, "setWebItems")).Length);
+        }
+    }
+}
