@@ -687,7 +687,7 @@ namespace AlriVia
             string startDay = "";
             if (this.todayStartDate > 0)
             {
-                startDay = DateTimeOffset.FromUnixTimeMilliseconds(this.todayStartDate).ToString("d-M-yyyy");
+                startDay = DateTimeOffset.FromUnixTimeMilliseconds(this.todayStartDate).ToLocalTime().ToString("d-M-yyyy");
             }
 
             this.today = DateTime.Now.ToString("d-M-yyyy");
