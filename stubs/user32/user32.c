@@ -6,7 +6,9 @@
  * (WH_KEYBOARD_LL) with (0, WM_KEYDOWN, 0) while a key is down, the mouse one (WH_MOUSE_LL) with
  * (0, WM_MOUSEMOVE, 0) when the pointer has moved.
  */
+#define _GNU_SOURCE
 #include <X11/Xlib.h>
+#include <dlfcn.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -43,12 +45,20 @@ static void *Llamar(void *arg)
     return NULL;
 }
 
-/* Mono attaches a thread that calls into managed code and waits for it when the program ends, so
-   each call runs on a short-lived thread of its own and the watching thread never enters. */
+/* Mono attaches a thread that calls into managed code and waits for it when the program ends, and
+   parks for good a thread that attaches while it shuts down. So each call runs on a short-lived
+   thread of its own, the watching thread never enters, and no call starts once the runtime says
+   it is shutting down. */
 static void Avisar(Hook *hook, intptr_t mensaje)
 {
+    static int (*terminando)(void);
     Llamada llamada = { hook->proc, mensaje };
     pthread_t hilo;
+
+    if (terminando == NULL)
+        terminando = (int (*)(void))dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
+    if (terminando != NULL && terminando())
+        return;
     if (pthread_create(&hilo, NULL, Llamar, &llamada) == 0)
         pthread_join(hilo, NULL);
 }
