@@ -964,6 +964,8 @@ namespace AlriVia
         {
             this.tiempoInactivoOpen = false;
             this.todaySeconds += this.timeFunctions.SegundosActualizar();
+            // The idle seconds count once; a later window that keeps none must not add them again.
+            this.RemoveConfigValue("actualizarSegundos");
 
             this.ActualizarClienteServidor();
         }
