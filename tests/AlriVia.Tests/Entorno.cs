@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,7 @@ using System.Windows.Forms;
 using AlriVia.Properties;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 // The tests share the settings, the registry and the display, so they run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -30,13 +32,31 @@ namespace AlriVia.Tests
 
         protected Prueba()
         {
-            Settings.Default.Reset();
+            // Under Mono, Reset keeps the values stored by an earlier run, so each is emptied here.
+            foreach (SettingsProperty propiedad in Settings.Default.Properties)
+            {
+                if (propiedad.PropertyType == typeof(string))
+                {
+                    Settings.Default[propiedad.Name] = "";
+                }
+            }
             Settings.Default.UpgradeRequired = false;
             Settings.Default.usr_notifications = "false";
             Settings.Default.Save();
             // Unless a test starts the service stand-in, the service cannot be reached.
             Settings.Default["url_servicio"] = "http://127.0.0.1:1/app/servicio.php";
             Registry.CurrentUser.CreateSubKey(RUN_KEY).DeleteValue("Melrator", false);
+        }
+
+        /// <summary>
+        /// The tray menu as the program has it once Application.Run shows it: with its window
+        /// handle, so the service's replies reach it through Invoke.
+        /// </summary>
+        protected Menu AbrirMenu()
+        {
+            this.menu = new Menu();
+            Assert.NotEqual(IntPtr.Zero, this.menu.Handle);
+            return this.menu;
         }
 
         /// <summary>
@@ -52,6 +72,9 @@ namespace AlriVia.Tests
 
         public void Dispose()
         {
+            // The service goes first, so no reply arrives after the test; what is already on its
+            // way is let through before the next test resets the settings.
+            this.servicio?.Dispose();
             if (this.menu != null)
             {
                 foreach (string hook in new[] { "globalKeyboardHook", "globalMouseHook" })
@@ -64,15 +87,19 @@ namespace AlriVia.Tests
             {
                 if (form.InvokeRequired)
                 {
-                    form.BeginInvoke(new Action(form.Close));
+                    form.BeginInvoke(new Action(form.Dispose));
                 }
                 else
                 {
-                    form.Close();
+                    form.Dispose();
                 }
             }
-            Application.DoEvents();
-            this.servicio?.Dispose();
+            DateTime fin = DateTime.Now.AddMilliseconds(500);
+            while (DateTime.Now < fin)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
         }
 
         public static object Campo(object objeto, string nombre)
@@ -113,7 +140,7 @@ namespace AlriVia.Tests
 
         public static T Abierta<T>() where T : Form
         {
-            return Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+            return Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && !f.IsDisposed && !f.InvokeRequired);
         }
 
         /// <summary>
@@ -167,9 +194,14 @@ namespace AlriVia.Tests
             Settings.Default["url_servicio"] = "http://127.0.0.1:" + puerto + "/app/servicio.php";
         }
 
+        public JObject Leer()
+        {
+            return JObject.Parse(File.ReadAllText(this.Datos));
+        }
+
         public JObject Dia(string usrHash = "u7f3a9b1")
         {
-            return (JObject)JObject.Parse(File.ReadAllText(this.Datos))["dias"][usrHash]?[DateTime.Now.ToString("d-M-yyyy")];
+            return (JObject)this.Leer()["dias"][usrHash]?[DateTime.Now.ToString("d-M-yyyy")];
         }
 
         private bool Escucha(int puerto)

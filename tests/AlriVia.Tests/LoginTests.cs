@@ -10,7 +10,7 @@ namespace AlriVia.Tests
     {
         private Login AbrirLogin()
         {
-            this.menu = new Menu();
+            this.AbrirMenu();
             return (Login)Campo(this.menu, "login");
         }
 

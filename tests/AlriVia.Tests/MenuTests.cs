@@ -31,9 +31,10 @@ namespace AlriVia.Tests
             Settings.Default.Save();
             Thread programa = new Thread(() => Llamar(typeof(Program), "Main"));
             programa.SetApartmentState(ApartmentState.STA);
+            programa.IsBackground = true;
             programa.Start();
 
-            Esperar(() => Abierta<Login>() != null && Application.OpenForms.OfType<Menu>().Any());
+            Esperar(() => Application.OpenForms.OfType<Login>().Any(f => f.Visible) && Application.OpenForms.OfType<Menu>().Any());
             Menu principal = Application.OpenForms.OfType<Menu>().Single();
             Esperar(() => !principal.Visible);
             Assert.False(Settings.Default.UpgradeRequired);
@@ -47,7 +48,7 @@ namespace AlriVia.Tests
         public void LoggedInMenuCreatesItsHooksAndCountsOnFromTheSavedSeconds()
         {
             SesionIniciada(segundos: 100);
-            this.menu = new Menu();
+            this.AbrirMenu();
 
             Assert.NotNull(Campo(this.menu, "globalKeyboardHook"));
             Assert.NotNull(Campo(this.menu, "globalMouseHook"));
@@ -60,7 +61,7 @@ namespace AlriVia.Tests
         public void FiveMinutesWithoutInputRecordsABackdatedPauseAndStopsCounting()
         {
             SesionIniciada(segundos: 3600);
-            this.menu = new Menu();
+            this.AbrirMenu();
             long ultimaActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 301000;
             this.menu.GetType().GetField("tiempoUltimaActividad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this.menu, ultimaActividad);
 
@@ -89,7 +90,7 @@ namespace AlriVia.Tests
         {
             this.servicio = new Servicio();
             SesionIniciada();
-            this.menu = new Menu();
+            this.AbrirMenu();
 
             Llamar(this.menu, "LogoutItem_Click", this.menu, EventArgs.Empty);
 
@@ -111,7 +112,7 @@ namespace AlriVia.Tests
         [Fact]
         public void UpdatesShowTheStoreMessage()
         {
-            this.menu = new Menu();
+            this.AbrirMenu();
 
             string texto = Mensaje(() => Llamar(this.menu, "UpdatesItem_Click", this.menu, EventArgs.Empty));
 
@@ -126,7 +127,7 @@ namespace AlriVia.Tests
             Settings.Default.usuario_empresa_ver_tarjeta = "S";
             Settings.Default.usuario_empresa_hash = "e5a1c0de";
             Settings.Default.usuario_grupo = "1";
-            this.menu = new Menu();
+            this.AbrirMenu();
             Assert.Equal(new[] { "TimeKeeper", "Panel de control", "Tarjeta de usuario", "Tarjeta de la empresa" },
                 Item("webItem").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
 

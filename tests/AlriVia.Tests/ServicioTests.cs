@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using AlriVia.Properties;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AlriVia.Tests
+{
+    /// <summary>
+    /// The tray menu of a logged-in user against the service stand-in.
+    /// </summary>
+    public class ServicioTests : Prueba
+    {
+        private static long Ahora
+        {
+            get { return DateTimeOffset.Now.ToUnixTimeSeconds(); }
+        }
+
+        /// <summary>
+        /// Seeds the service with today's record of the active user.
+        /// </summary>
+        private static Action<JObject> Hoy(JObject paradas = null, JObject proyectos = null, JObject campos = null)
+        {
+            JObject dia = campos ?? new JObject();
+            dia["paradas"] = paradas ?? new JObject();
+            dia["proyectos"] = proyectos ?? new JObject();
+            return datos => datos["dias"]["u7f3a9b1"] = new JObject { [DateTime.Now.ToString("d-M-yyyy")] = dia };
+        }
+
+        private static JObject ParadaAbierta(string inicio)
+        {
+            return new JObject { [inicio] = new JObject { ["usr_par_fecha_ini"] = inicio } };
+        }
+
+        private ToolStripMenuItem Proyectos()
+        {
+            ToolStripMenuItem proyectos = (ToolStripMenuItem)Campo(this.menu, "proyectosItem");
+            Esperar(() => proyectos.DropDownItems.Count == 2);
+            return proyectos;
+        }
+
+        private JToken ParadaEnServicio(string inicio)
+        {
+            return this.servicio.Dia()["paradas"][inicio];
+        }
+
+        [Fact]
+        public void SyncFillsTheProjectMenuMarksTheRunningProjectAndSavesTheActivities()
+        {
+            string inicio = (Ahora - 600).ToString();
+            this.servicio = new Servicio(Hoy(proyectos: new JObject { ["11-" + inicio] = new JObject { ["pro_id"] = "11", ["pro_tiem_fecha_ini"] = inicio } }));
+            SesionIniciada();
+            this.AbrirMenu();
+
+            ToolStripMenuItem proyectos = this.Proyectos();
+
+            Assert.Equal("Diseño", ((ToolStripMenuItem)proyectos.DropDownItems["pro_item_10"]).DropDownItems[0].Text);
+            Assert.Equal("Proyecto Web\n\t └ Subproyecto Diseño", proyectos.Text);
+            Assert.Contains("Comida", Settings.Default.actividades);
+        }
+
+        [Fact]
+        public void ChosenProjectIsRecordedAsAnIntervalThatTheSyncSends()
+        {
+            this.servicio = new Servicio();
+            SesionIniciada();
+            this.AbrirMenu();
+            ToolStripMenuItem proyectos = this.Proyectos();
+
+            Llamar(this.menu, "ProyectosItem_Click", proyectos.DropDownItems["pro_item_20"], EventArgs.Empty);
+
+            Assert.Equal("Proyecto Soporte", proyectos.Text);
+            Esperar(() => this.servicio.Dia()["proyectos"].Values().Any(p => (string)p["pro_id"] == "20" && p["pro_tiem_fecha_fin"] == null));
+        }
+
+        [Fact]
+        public void ShortOpenPauseFromTheServiceIsClosedAsActivityTwo()
+        {
+            string inicio = (Ahora - 100).ToString();
+            this.servicio = new Servicio(Hoy(ParadaAbierta(inicio)));
+            SesionIniciada();
+            this.AbrirMenu();
+
+            Esperar(() => (string)this.ParadaEnServicio(inicio)["usr_par_act_id"] == "2");
+            Assert.NotNull(this.ParadaEnServicio(inicio)["usr_par_fecha_fin"]);
+            Assert.Null(Abierta<TiempoInactivo>());
+        }
+
+        private TiempoInactivo VentanaDeParadaLarga(string inicio)
+        {
+            this.servicio = new Servicio(Hoy(ParadaAbierta(inicio)));
+            this.AbrirMenu();
+            Esperar(() => Abierta<TiempoInactivo>() != null);
+            return Abierta<TiempoInactivo>();
+        }
+
+        [Fact]
+        public void LongOpenPauseOpensTheIdleWindowWhoseActivityButtonClosesIt()
+        {
+            string inicio = (Ahora - 900).ToString();
+            SesionIniciada(segundos: 1000);
+            TiempoInactivo ventana = this.VentanaDeParadaLarga(inicio);
+
+            string hora = DateTimeOffset.FromUnixTimeSeconds(long.Parse(inicio)).ToLocalTime().ToString("HH:mm");
+            Assert.Contains(hora, ((Label)Campo(ventana, "msglabel")).Text);
+            ((Button)ventana.Controls["boton_1"]).PerformClick();
+
+            Esperar(() => (string)this.ParadaEnServicio(inicio)["usr_par_act_id"] == "1");
+            Assert.InRange((long)Campo(this.menu, "todaySeconds"), 1900, 1960);
+        }
+
+        [Fact]
+        public void ActivityThatIsNotWorkKeepsTheIdleSecondsOutAfterAnEarlierPause()
+        {
+            string inicio = (Ahora - 900).ToString();
+            SesionIniciada(segundos: 1000);
+            ((Button)this.VentanaDeParadaLarga(inicio).Controls["boton_1"]).PerformClick();
+            Esperar(() => Abierta<TiempoInactivo>() == null);
+            long segundos = (long)Campo(this.menu, "todaySeconds");
+
+            Llamar(this.menu, "AbrirVentanaTiempoInactivo");
+            ((Button)Abierta<TiempoInactivo>().Controls["boton_3"]).PerformClick();
+
+            Esperar(() => (string)this.ParadaEnServicio(inicio)["usr_par_act_id"] == "3");
+            Assert.InRange((long)Campo(this.menu, "todaySeconds"), segundos, segundos + 30);
+        }
+
+        [Fact]
+        public void NewDayTakesItsStartAndSecondsFromTheServiceAndKeepsCounting()
+        {
+            long inicio = new DateTimeOffset(DateTime.Today).ToUnixTimeMilliseconds() + 1000;
+            this.servicio = new Servicio(Hoy(campos: new JObject { ["todaySeconds"] = "5000", ["todayStartDate"] = inicio.ToString() }));
+            SesionIniciada(segundos: 42);
+            Settings.Default.todayStartDate = DateTimeOffset.Now.AddDays(-1).ToUnixTimeMilliseconds().ToString();
+            this.AbrirMenu();
+
+            Esperar(() => Settings.Default.todayStartDate == inicio.ToString() && (long)Campo(this.menu, "todaySeconds") >= 5000);
+            Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+
+            Assert.True((long)Campo(this.menu, "todaySeconds") >= 5000);
+        }
+
+        [Fact]
+        public void ServiceNotificationPopsUpAndAClickOnItOpensTodaysSummary()
+        {
+            this.servicio = new Servicio();
+            SesionIniciada();
+            Settings.Default.usr_notifications = "true";
+            this.AbrirMenu();
+            Form popup = null;
+
+            Esperar(() => (popup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.TopMost && f.FormBorderStyle == FormBorderStyle.None)) != null);
+            popup.BeginInvoke(new Action(() => Llamar(popup, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0))));
+
+            Esperar(() => Abierta<InfoWindow>() != null);
+            Assert.Equal("[]", this.servicio.Leer()["notificaciones"]["u7f3a9b1"].ToString(Newtonsoft.Json.Formatting.None));
+        }
+    }
+}
