@@ -287,9 +287,13 @@ namespace TimeService
             return DateTime.Now.ToString("d-M-yyyy");
         }
 
+        /// <summary>
+        /// The file is replaced in one step, so whoever reads it never sees it half written.
+        /// </summary>
         private static void Guardar()
         {
-            File.WriteAllText(archivoDatos, datos.ToString(Formatting.Indented));
+            File.WriteAllText(archivoDatos + ".tmp", datos.ToString(Formatting.Indented));
+            File.Replace(archivoDatos + ".tmp", archivoDatos, null);
         }
     }
 }
