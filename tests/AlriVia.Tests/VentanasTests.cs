@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AlriVia.Properties;
+using Microsoft.Win32;
+using Xunit;
+
+namespace AlriVia.Tests
+{
+    public class VentanasTests : Prueba
+    {
+        private static string[] Textos(Form ventana)
+        {
+            return ventana.Controls.Cast<Control>().Select(c => c.Text).ToArray();
+        }
+
+        [Fact]
+        public void AboutShowsVersionMakerWebAndLicence()
+        {
+            this.AbrirMenu();
+
+            Llamar(this.menu, "AboutItem_Click", this.menu, EventArgs.Empty);
+
+            string[] textos = Textos(Abierta<About>());
+            Assert.Contains("Versión " + typeof(Menu).Assembly.GetName().Version, textos);
+            Assert.Contains("MelraTor", textos);
+            Assert.Contains("Página Web: https://timekeeper.example", textos);
+            Assert.Contains(WinFromStrings.about_license, textos);
+        }
+
+        [Fact]
+        public void OpenProgramShowsTodaysStartHoursProjectsAndPauses()
+        {
+            SesionIniciada(segundos: 3725);
+            string inicio = DateTime.Now.ToString("HH:mm");
+            this.AbrirMenu();
+            ManejoTiempo tiempo = new ManejoTiempo();
+            long ahora = DateTimeOffset.Now.ToUnixTimeSeconds();
+            tiempo.CrearParada(ahora - 900, 0);
+            tiempo.CrearCerrarParada((ahora - 2000).ToString(), 2);
+            var dia = tiempo.ObtenerDiccionarioDiaTotal();
+            dia["diccionarioProyectosDiarios"] = new Dictionary<string, object> { ["20"] = new Dictionary<string, object> { [ahora.ToString()] = new Dictionary<string, string> { ["startDateTimestamp"] = ahora.ToString() } } };
+            tiempo.GuardarDiccionarioDiaTotal(dia);
+
+            Llamar(this.menu, "AbrirItem_Click", this.menu, EventArgs.Empty);
+
+            string[] textos = Textos(Abierta<InfoWindow>());
+            Assert.Contains("Inicio Jornada: " + inicio, textos);
+            Assert.Contains("Horas totales: 01:02:05", textos);
+            Assert.Contains("1 proyecto, 2 paradas", textos);
+        }
+
+        [Fact]
+        public void SummaryWithoutTodaysEntrySaysThereIsNoData()
+        {
+            using (InfoWindow info = new InfoWindow())
+            {
+                Assert.Contains("Sin datos", Textos(info));
+            }
+        }
+
+        [Fact]
+        public void PreferencesSaveTheChoicesAndTheRunEntry()
+        {
+            Settings.Default.usr_open_on_login = "false";
+            this.AbrirMenu();
+            Llamar(this.menu, "PreferenciasItem_Click", this.menu, EventArgs.Empty);
+            Preferencias preferencias = Abierta<Preferencias>();
+            CheckBox abrir = (CheckBox)Campo(preferencias, "checkBoxOpen");
+            CheckBox notificaciones = (CheckBox)Campo(preferencias, "checkBoxNotif");
+            Assert.False(abrir.Checked);
+            Assert.False(notificaciones.Checked);
+
+            abrir.Checked = true;
+            Assert.Equal("true", Settings.Default.usr_open_on_login);
+            Assert.Equal(Application.ExecutablePath, Registry.CurrentUser.OpenSubKey(RUN_KEY).GetValue("Melrator"));
+
+            abrir.Checked = false;
+            notificaciones.Checked = true;
+            Assert.Equal("false", Settings.Default.usr_open_on_login);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(RUN_KEY).GetValue("Melrator"));
+            Assert.Equal("true", Settings.Default.usr_notifications);
+        }
+
+        [Fact]
+        public void PointerMovesReachTheMouseHookAndEndAPause()
+        {
+            SesionIniciada();
+            this.AbrirMenu();
+            FieldInfo ultimaActividad = typeof(Menu).GetField("tiempoUltimaActividad", BindingFlags.NonPublic | BindingFlags.Instance);
+            ultimaActividad.SetValue(this.menu, 0L);
+            typeof(Menu).GetField("estaEnParada", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this.menu, true);
+            int x = 0;
+
+            Esperar(() =>
+            {
+                Process.Start("xdotool", "mousemove " + (x += 10) + " 10").WaitForExit();
+                return (long)ultimaActividad.GetValue(this.menu) > 0;
+            });
+            Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+
+            Assert.False((bool)Campo(this.menu, "estaEnParada"));
+        }
+    }
+}
