@@ -58,6 +58,28 @@ namespace AlriVia.Tests
         }
 
         [Fact]
+        public void AStartEarlierTodayIsNoNewDayWhereTheLocalDateIsNotTheUtcDate()
+        {
+            string zona = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour >= 12 ? "Etc/GMT-14" : "Etc/GMT+12");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                SesionIniciada(segundos: 500);
+                this.AbrirMenu();
+
+                Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+
+                Assert.Equal(500L, (long)Campo(this.menu, "todaySeconds"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zona);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void FiveMinutesWithoutInputRecordsABackdatedPauseAndStopsCounting()
         {
             SesionIniciada(segundos: 3600);
