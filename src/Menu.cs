@@ -1589,6 +1589,9 @@ namespace AlriVia
             if (disposing && (components != null))
             {
                 components.Dispose();
+                // Mono's NotifyIcon does not join the container it is given; left to the finalizer
+                // at exit, its removal from the tray can wait there for good and the program never ends.
+                notifyIcon.Dispose();
             }
             base.Dispose(disposing);
         }

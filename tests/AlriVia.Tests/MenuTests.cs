@@ -40,8 +40,10 @@ namespace AlriVia.Tests
             Assert.False(Settings.Default.UpgradeRequired);
             Assert.NotNull(Registry.CurrentUser.OpenSubKey(RUN_KEY).GetValue("Melrator"));
 
+            NotifyIcon icono = (NotifyIcon)Campo(principal, "notifyIcon");
             principal.Invoke(new Action(() => Llamar(principal, "SalirItem_Click", principal, EventArgs.Empty)));
             Assert.True(programa.Join(10000));
+            Assert.Null(icono.Icon);
         }
 
         [Fact]
