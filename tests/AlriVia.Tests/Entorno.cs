@@ -30,6 +30,13 @@ namespace AlriVia.Tests
         protected Menu menu;
         protected Servicio servicio;
 
+        /// <summary>
+        /// Now in Unix seconds, as pauses and project intervals are stamped.
+        /// </summary>
+        protected static long Ahora
+        {
+            get { return DateTimeOffset.Now.ToUnixTimeSeconds(); }
+        }
         protected Prueba()
         {
             // Under Mono, Reset keeps the values stored by an earlier run, so each is emptied here.

@@ -14,11 +14,6 @@ namespace AlriVia.Tests
     {
         private readonly ManejoTiempo tiempo = new ManejoTiempo();
 
-        private static long Ahora
-        {
-            get { return DateTimeOffset.Now.ToUnixTimeSeconds(); }
-        }
-
         private Dictionary<string, Dictionary<string, string>> Paradas()
         {
             string paradas = JsonConvert.SerializeObject(this.tiempo.ObtenerDiccionarioDiaTotal()["diccionarioParadasDiarias"]);

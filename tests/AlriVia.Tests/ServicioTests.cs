@@ -12,11 +12,6 @@ namespace AlriVia.Tests
     /// </summary>
     public class ServicioTests : Prueba
     {
-        private static long Ahora
-        {
-            get { return DateTimeOffset.Now.ToUnixTimeSeconds(); }
-        }
-
         /// <summary>
         /// Seeds the service with today's record of the active user.
         /// </summary>

@@ -38,7 +38,7 @@ namespace AlriVia.Tests
             string inicio = DateTime.Now.ToString("HH:mm");
             this.AbrirMenu();
             ManejoTiempo tiempo = new ManejoTiempo();
-            long ahora = DateTimeOffset.Now.ToUnixTimeSeconds();
+            long ahora = Ahora;
             tiempo.CrearParada(ahora - 900, 0);
             tiempo.CrearCerrarParada((ahora - 2000).ToString(), 2);
             var dia = tiempo.ObtenerDiccionarioDiaTotal();
