@@ -1575,8 +1575,8 @@ namespace AlriVia
         {
             this.ShowInTaskbar = false;
             // This form only hosts the tray icon. Application.Run shows it after the constructor
-            // hid it, and a disabled form is never minimized under Mono, so it is hidden again
-            // once shown; its handle stays for Invoke.
+            // hid it, and under Mono the window that ShowInTaskbar recreates is shown un-minimized,
+            // so it is hidden again once shown; its handle stays for Invoke.
             this.BeginInvoke(new Action(this.Hide));
         }
 
@@ -1590,7 +1590,8 @@ namespace AlriVia
             {
                 components.Dispose();
                 // Mono's NotifyIcon does not join the container it is given; left to the finalizer
-                // at exit, its removal from the tray can wait there for good and the program never ends.
+                // at exit, its removal from the tray can wait there for good, and the program never
+                // ends.
                 notifyIcon.Dispose();
             }
             base.Dispose(disposing);
