@@ -37,6 +37,7 @@ namespace AlriVia.Tests
         {
             get { return DateTimeOffset.Now.ToUnixTimeSeconds(); }
         }
+
         protected Prueba()
         {
             // Under Mono, Reset keeps the values stored by an earlier run, so each is emptied here.
@@ -69,9 +70,9 @@ namespace AlriVia.Tests
         /// <summary>
         /// Settings of a user logged in earlier today: the tray menu then starts tracking.
         /// </summary>
-        protected static void SesionIniciada(string usrHash = "u7f3a9b1", long segundos = 0)
+        protected static void SesionIniciada(long segundos = 0)
         {
-            Settings.Default.usr_hash = usrHash;
+            Settings.Default.usr_hash = "u7f3a9b1";
             Settings.Default.todaySeconds = segundos.ToString();
             Settings.Default.todayStartDate = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString();
             Settings.Default.Save();
