@@ -129,7 +129,9 @@ namespace TimeService
         /// <summary>
         /// Records each day the client sends (keyed d-M-yyyy): the larger of the seconds, the
         /// earlier of the starts, each pause by its start and each project interval by project and
-        /// start. Then answers with today's state.
+        /// start. A pause recorded for the first time with contieneRetraso "Si" takes the five
+        /// idle minutes that the client took off its own counter off the stored seconds too,
+        /// before the larger is kept. Then answers with today's state.
         /// </summary>
         private static JObject Sincronizar(string usrHash, JObject jsonDatos)
         {
@@ -144,21 +146,27 @@ namespace TimeService
                 {
                     segundosCliente = segundos;
                 }
-                dia["todaySeconds"] = Math.Max(segundos, long.Parse((string)dia["todaySeconds"] ?? "0")).ToString();
                 if (cliente["todayStartDate"] != null && (dia["todayStartDate"] == null || long.Parse((string)cliente["todayStartDate"]) < long.Parse((string)dia["todayStartDate"])))
                 {
                     dia["todayStartDate"] = cliente["todayStartDate"];
                 }
 
+                long retraso = 0;
                 foreach (JProperty parada in ((JObject)cliente["diccionarioParadasDiarias"] ?? new JObject()).Properties())
                 {
                     string inicio = (string)parada.Value["lastWorkDateTimestamp"] ?? parada.Name;
-                    JObject guardada = (JObject)dia["paradas"][inicio] ?? new JObject();
+                    JObject guardada = (JObject)dia["paradas"][inicio];
+                    if (guardada == null && (string)parada.Value["contieneRetraso"] == "Si")
+                    {
+                        retraso += 5 * 60;
+                    }
+                    guardada = guardada ?? new JObject();
                     guardada["usr_par_fecha_ini"] = inicio;
                     Copiar(parada.Value, "paradaFinishDateTimestamp", guardada, "usr_par_fecha_fin");
                     Copiar(parada.Value, "act_id", guardada, "usr_par_act_id");
                     dia["paradas"][inicio] = guardada;
                 }
+                dia["todaySeconds"] = Math.Max(segundos, long.Parse((string)dia["todaySeconds"] ?? "0") - retraso).ToString();
 
                 foreach (JProperty proyecto in ((JObject)cliente["diccionarioProyectosDiarios"] ?? new JObject()).Properties())
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AlriVia.Properties;
 using Newtonsoft.Json.Linq;
@@ -119,6 +120,29 @@ namespace AlriVia.Tests
 
             Esperar(() => (string)this.ParadaEnServicio(inicio)["usr_par_act_id"] == "3");
             Assert.InRange((long)Campo(this.menu, "todaySeconds"), segundos, segundos + 30);
+        }
+
+        [Fact]
+        public void FiveIdleMinutesTakenOffByThePauseStayOffWhenTheIdleSecondsAreKept()
+        {
+            this.servicio = new Servicio();
+            SesionIniciada(segundos: 3600);
+            this.AbrirMenu();
+            Esperar(() => (string)this.servicio.Dia()?["todaySeconds"] == "3600");
+            FieldInfo ultimaActividad = typeof(Menu).GetField("tiempoUltimaActividad", BindingFlags.NonPublic | BindingFlags.Instance);
+            long sinActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 301000;
+            ultimaActividad.SetValue(this.menu, sinActividad);
+            Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+            string inicio = (sinActividad / 1000).ToString();
+            Esperar(() => this.ParadaEnServicio(inicio) != null);
+
+            ultimaActividad.SetValue(this.menu, DateTimeOffset.Now.ToUnixTimeMilliseconds());
+            Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
+            Esperar(() => Abierta<TiempoInactivo>() != null);
+            ((Button)Abierta<TiempoInactivo>().Controls["boton_1"]).PerformClick();
+
+            Esperar(() => (string)this.ParadaEnServicio(inicio)["usr_par_act_id"] == "1");
+            Assert.InRange((long)Campo(this.menu, "todaySeconds"), 3600, 3630);
         }
 
         [Fact]
