@@ -3,18 +3,21 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Resources;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 
 namespace AlriVia
 {
     /// <summary>
-    /// Today's summary, read from today's entry of diccionarioTiempoTotal.
+    /// Today's summary: the start and the hours from today's entry of diccionarioTiempoTotal, the
+    /// projects and pauses as the service holds them.
     /// </summary>
     public class InfoWindow : Form
     {
         private readonly ResourceManager lang = WinFromStrings.ResourceManager;
         private readonly ManejoTiempo timeFunctions = new ManejoTiempo();
+        private readonly RecogidaDatos recogidaDatos = new RecogidaDatos();
 
         private Label title;
         private Label inicioLabel;
@@ -42,15 +45,46 @@ namespace AlriVia
             this.inicioLabel.Text = lang.GetString("info_init_hour", CultureInfo.CurrentCulture) + ": " + inicio;
             this.horasLabel.Text = lang.GetString("info_total_hours", CultureInfo.CurrentCulture) + ": " + this.timeFunctions.CastSecondsToString(int.Parse(dia["todaySeconds"].ToString()));
 
-            int proyectos = Contar(dia, "diccionarioProyectosDiarios");
-            int paradas = Contar(dia, "diccionarioParadasDiarias");
-            this.resumenLabel.Text = proyectos + " " + lang.GetString(proyectos == 1 ? "info_project" : "info_projects", CultureInfo.CurrentCulture)
-                + ", " + paradas + " " + lang.GetString(paradas == 1 ? "info_stop" : "info_stops", CultureInfo.CurrentCulture);
+            // The local dictionaries hold only what is still to be sent, so the counts come from
+            // the service.
+            this.resumenLabel.Text = lang.GetString("info_loading", CultureInfo.CurrentCulture);
+            string usrHash = Properties.Settings.Default["usr_hash"].ToString();
+            Task.Run(async () =>
+            {
+                await this.ContarProyectosParadas(usrHash);
+            });
         }
 
-        private static int Contar(Dictionary<string, object> dia, string key)
+        /// <summary>
+        /// Runs on a thread-pool thread: contadorProyectosHoy from obtener_datos_dia and
+        /// contadorParadasHoy from obtener_paradas_dia. An error reply from either shows
+        /// info_no_data.
+        /// </summary>
+        private async Task ContarProyectosParadas(string usrHash)
         {
-            return dia.ContainsKey(key) ? ((JObject)dia[key]).Count : 0;
+            JObject datosDia = JObject.Parse(await this.recogidaDatos.ObtenerDatosDia(usrHash, DateTime.Now.ToString("d-M-yyyy")));
+            JObject paradasDia = JObject.Parse(await this.recogidaDatos.ObtenerParadasDia(usrHash));
+
+            string resumen = lang.GetString("info_no_data", CultureInfo.CurrentCulture);
+            if ((string)datosDia["error"] == "No" && (string)paradasDia["error"] == "No")
+            {
+                int proyectos = int.Parse(datosDia["contadorProyectosHoy"].ToString());
+                int paradas = int.Parse(paradasDia["contadorParadasHoy"].ToString());
+                resumen = proyectos + " " + lang.GetString(proyectos == 1 ? "info_project" : "info_projects", CultureInfo.CurrentCulture)
+                    + ", " + paradas + " " + lang.GetString(paradas == 1 ? "info_stop" : "info_stops", CultureInfo.CurrentCulture);
+            }
+
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(() =>
+                {
+                    this.resumenLabel.Text = resumen;
+                }));
+            }
+            else
+            {
+                this.resumenLabel.Text = resumen;
+            }
         }
 
         private void InitializeComponent()

@@ -71,6 +71,30 @@ namespace AlriVia.Tests
         }
 
         [Fact]
+        public void OpenProgramShowsTodaysStartHoursAndTheProjectsAndPausesTheServiceHolds()
+        {
+            string inicio = (Ahora - 2000).ToString(), cambio = (Ahora - 600).ToString();
+            JObject proyectos = new JObject
+            {
+                ["11-" + inicio] = new JObject { ["pro_id"] = "11", ["pro_tiem_fecha_ini"] = inicio, ["pro_tiem_fecha_fin"] = cambio },
+                ["20-" + cambio] = new JObject { ["pro_id"] = "20", ["pro_tiem_fecha_ini"] = cambio },
+            };
+            JObject paradas = new JObject { [inicio] = new JObject { ["usr_par_fecha_ini"] = inicio, ["usr_par_fecha_fin"] = cambio, ["usr_par_act_id"] = "1" } };
+            JObject campos = new JObject { ["todaySeconds"] = "3725", ["todayStartDate"] = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString() };
+            this.servicio = new Servicio(Hoy(paradas, proyectos, campos));
+            SesionIniciada(segundos: 3725);
+            string hora = DateTime.Now.ToString("HH:mm");
+            this.AbrirMenu();
+
+            Llamar(this.menu, "AbrirItem_Click", this.menu, EventArgs.Empty);
+
+            InfoWindow info = Abierta<InfoWindow>();
+            Assert.Equal("Inicio Jornada: " + hora, ((Label)Campo(info, "inicioLabel")).Text);
+            Assert.Equal("Horas totales: 01:02:05", ((Label)Campo(info, "horasLabel")).Text);
+            Esperar(() => ((Label)Campo(info, "resumenLabel")).Text == "2 proyectos, 1 parada");
+        }
+
+        [Fact]
         public void ShortOpenPauseFromTheServiceIsClosedAsActivityTwo()
         {
             string inicio = (Ahora - 100).ToString();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -32,34 +31,18 @@ namespace AlriVia.Tests
         }
 
         [Fact]
-        public void OpenProgramShowsTodaysStartHoursProjectsAndPauses()
-        {
-            SesionIniciada(segundos: 3725);
-            string inicio = DateTime.Now.ToString("HH:mm");
-            this.AbrirMenu();
-            ManejoTiempo tiempo = new ManejoTiempo();
-            long ahora = Ahora;
-            tiempo.CrearParada(ahora - 900, 0);
-            tiempo.CrearCerrarParada((ahora - 2000).ToString(), 2);
-            var dia = tiempo.ObtenerDiccionarioDiaTotal();
-            dia["diccionarioProyectosDiarios"] = new Dictionary<string, object> { ["20"] = new Dictionary<string, object> { [ahora.ToString()] = new Dictionary<string, string> { ["startDateTimestamp"] = ahora.ToString() } } };
-            tiempo.GuardarDiccionarioDiaTotal(dia);
-
-            Llamar(this.menu, "AbrirItem_Click", this.menu, EventArgs.Empty);
-
-            string[] textos = Textos(Abierta<InfoWindow>());
-            Assert.Contains("Inicio Jornada: " + inicio, textos);
-            Assert.Contains("Horas totales: 01:02:05", textos);
-            Assert.Contains("1 proyecto, 2 paradas", textos);
-        }
-
-        [Fact]
-        public void SummaryWithoutTodaysEntrySaysThereIsNoData()
+        public void SummarySaysThereIsNoDataWithoutTodaysEntryOrWithoutTheService()
         {
             using (InfoWindow info = new InfoWindow())
             {
                 Assert.Contains("Sin datos", Textos(info));
             }
+
+            SesionIniciada();
+            this.AbrirMenu();
+            Llamar(this.menu, "AbrirItem_Click", this.menu, EventArgs.Empty);
+
+            Esperar(() => ((Label)Campo(Abierta<InfoWindow>(), "resumenLabel")).Text == "Sin datos");
         }
 
         [Fact]
