@@ -159,6 +159,9 @@ namespace AlriVia.Tests
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
             string inicio = (sinActividad / 1000).ToString();
             Esperar(() => this.ParadaEnServicio(inicio) != null);
+            // The reply to that sync is applied before the user comes back, as it is minutes before.
+            DateTime aplicada = DateTime.Now.AddSeconds(1);
+            Esperar(() => DateTime.Now > aplicada);
 
             ultimaActividad.SetValue(this.menu, DateTimeOffset.Now.ToUnixTimeMilliseconds());
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
