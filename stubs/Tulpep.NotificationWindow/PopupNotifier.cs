@@ -1,11 +1,11 @@
 // Stand-in for Tulpep.NotificationWindow, which no package registry here serves: a small popup
 // window with the properties Menu.ShowNotification sets. Popup() shows a borderless top-most window
-// at the bottom right of the screen, on a thread of its own, so it can be called from any thread;
-// it goes away by itself after a few seconds. It appears without animation or gradient, so
+// at the bottom right of the screen, made on the thread of the program's windows, so it can be called
+// from any thread; it goes away by itself after a few seconds. It appears without animation or gradient, so
 // Scroll, ShowGrip and GradientPower change nothing.
 using System;
 using System.Drawing;
-using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Tulpep.NotificationWindow
@@ -35,16 +35,28 @@ namespace Tulpep.NotificationWindow
         public int GradientPower { get; set; }
 
         /// <summary>
-        /// Raised on the popup's own thread when the window is clicked.
+        /// Raised on the thread of the program's windows when the window is clicked.
         /// </summary>
         public event EventHandler Click;
 
+        /// <summary>
+        /// Mono's X11 driver is not safe for windows made on two threads at once: a popup made on a
+        /// thread of its own while the program made its first windows stayed unpainted, or Xlib
+        /// crashed. So the window is made through the first form that has its handle, on that form's
+        /// thread; before there is one (during start-up), on the calling thread, whose message loop
+        /// then shows it.
+        /// </summary>
         public void Popup()
         {
-            Thread hilo = new Thread(() => Application.Run(this.CrearVentana()));
-            hilo.SetApartmentState(ApartmentState.STA);
-            hilo.IsBackground = true;
-            hilo.Start();
+            Form abierta = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated);
+            if (abierta != null)
+            {
+                abierta.BeginInvoke(new Action(() => this.CrearVentana().Show()));
+            }
+            else
+            {
+                this.CrearVentana().Show();
+            }
         }
 
         private Form CrearVentana()

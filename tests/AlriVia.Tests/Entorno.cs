@@ -57,13 +57,14 @@ namespace AlriVia.Tests
         }
 
         /// <summary>
-        /// The tray menu as the program has it once Application.Run shows it: with its window
-        /// handle, so the service's replies reach it through Invoke.
+        /// The tray menu as the program has it once Application.Run shows it (and its Load hides it
+        /// again): with its window handle, so the service's replies reach it through Invoke, and
+        /// among the open forms, through which the popups are made on its thread.
         /// </summary>
         protected Menu AbrirMenu()
         {
             this.menu = new Menu();
-            Assert.NotEqual(IntPtr.Zero, this.menu.Handle);
+            this.menu.Show();
             return this.menu;
         }
 

@@ -44,6 +44,9 @@ namespace AlriVia.Tests
             principal.Invoke(new Action(() => Llamar(principal, "SalirItem_Click", principal, EventArgs.Empty)));
             Assert.True(programa.Join(10000));
             Assert.Null(icono.Icon);
+            // The program's process would end here and take the Login it left open with it; its
+            // thread has ended, so nothing else disposes it.
+            Application.OpenForms.OfType<Login>().Single().Dispose();
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -187,6 +188,37 @@ namespace AlriVia.Tests
             Assert.True((long)Campo(this.menu, "todaySeconds") >= 5000);
         }
 
+        /// <summary>
+        /// The notification popup once it is on screen, and the title it draws.
+        /// </summary>
+        private static Form Popup(out string titulo)
+        {
+            Form popup = null;
+            Esperar(() => (popup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.TopMost && f.FormBorderStyle == FormBorderStyle.None && f.Visible)) != null);
+            object pintar = typeof(Control).GetField("PaintEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            EventHandlerList eventos = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
+            titulo = ((Tulpep.NotificationWindow.PopupNotifier)eventos[pintar].Target).TitleText;
+            return popup;
+        }
+
+        [Fact]
+        public void StartOnANewDayShowsTheNewDayPopup()
+        {
+            // The service knows today and has no notification: the only popup is the one the start asks for.
+            long inicio = new DateTimeOffset(DateTime.Today).ToUnixTimeMilliseconds() + 1000;
+            Action<JObject> hoy = Hoy(campos: new JObject { ["todayStartDate"] = inicio.ToString() });
+            this.servicio = new Servicio(datos => { hoy(datos); datos["notificaciones"] = new JObject(); });
+            SesionIniciada();
+            Settings.Default.todayStartDate = DateTimeOffset.Now.AddDays(-1).ToUnixTimeMilliseconds().ToString();
+            Settings.Default.usr_notifications = "true";
+
+            this.AbrirMenu();
+
+            Popup(out string titulo);
+            Assert.Equal("Hoy es tu nuevo día para datos diarios " + DateTime.Now.ToString("d-M-yyyy"), titulo);
+            Esperar(() => Settings.Default.todayStartDate == inicio.ToString());
+        }
+
         [Fact]
         public void ServiceNotificationPopsUpAndAClickOnItOpensTodaysSummary()
         {
@@ -194,9 +226,9 @@ namespace AlriVia.Tests
             SesionIniciada();
             Settings.Default.usr_notifications = "true";
             this.AbrirMenu();
-            Form popup = null;
 
-            Esperar(() => (popup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.TopMost && f.FormBorderStyle == FormBorderStyle.None)) != null);
+            Form popup = Popup(out string titulo);
+            Assert.Equal("Bienvenida", titulo);
             popup.BeginInvoke(new Action(() => Llamar(popup, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0))));
 
             Esperar(() => Abierta<InfoWindow>() != null);
