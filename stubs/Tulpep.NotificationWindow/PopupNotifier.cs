@@ -1,8 +1,8 @@
 // Stand-in for Tulpep.NotificationWindow, which no package registry here serves: a small popup
 // window with the properties Menu.ShowNotification sets. Popup() shows a borderless top-most window
-// at the bottom right of the screen, made on the thread of the program's windows, so it can be called
-// from any thread; it goes away by itself after a few seconds. It appears without animation or gradient, so
-// Scroll, ShowGrip and GradientPower change nothing.
+// at the bottom right of the screen, made on the thread of the program's windows, so it can be
+// called from any thread; it goes away by itself after a few seconds. It appears without animation
+// or gradient, so Scroll, ShowGrip and GradientPower change nothing.
 using System;
 using System.Drawing;
 using System.Linq;
