@@ -103,17 +103,17 @@ namespace AlriVia.Tests
                     form.Dispose();
                 }
             }
-            DateTime fin = DateTime.Now.AddMilliseconds(500);
-            while (DateTime.Now < fin)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
+            Bombear(500);
         }
 
         public static object Campo(object objeto, string nombre)
         {
             return objeto.GetType().GetField(nombre, PRIVADO).GetValue(objeto);
+        }
+
+        public static void Fijar(object objeto, string nombre, object valor)
+        {
+            objeto.GetType().GetField(nombre, PRIVADO).SetValue(objeto, valor);
         }
 
         public static object Llamar(object objeto, string metodo, params object[] args)
@@ -145,6 +145,15 @@ namespace AlriVia.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        /// <summary>
+        /// Pumps this thread's messages for the given time, as the program's message loop does.
+        /// </summary>
+        public static void Bombear(int milisegundos)
+        {
+            DateTime fin = DateTime.Now.AddMilliseconds(milisegundos);
+            Esperar(() => DateTime.Now > fin);
         }
 
         public static T Abierta<T>() where T : Form

@@ -90,7 +90,7 @@ namespace AlriVia.Tests
             SesionIniciada(segundos: 3600);
             this.AbrirMenu();
             long ultimaActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 301000;
-            this.menu.GetType().GetField("tiempoUltimaActividad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this.menu, ultimaActividad);
+            Fijar(this.menu, "tiempoUltimaActividad", ultimaActividad);
 
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
 

@@ -154,17 +154,15 @@ namespace AlriVia.Tests
             SesionIniciada(segundos: 3600);
             this.AbrirMenu();
             Esperar(() => (string)this.servicio.Dia()?["todaySeconds"] == "3600");
-            FieldInfo ultimaActividad = typeof(Menu).GetField("tiempoUltimaActividad", BindingFlags.NonPublic | BindingFlags.Instance);
             long sinActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds() - 301000;
-            ultimaActividad.SetValue(this.menu, sinActividad);
+            Fijar(this.menu, "tiempoUltimaActividad", sinActividad);
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
             string inicio = (sinActividad / 1000).ToString();
             Esperar(() => this.ParadaEnServicio(inicio) != null);
             // The reply to that sync is applied before the user comes back, as it is minutes before.
-            DateTime aplicada = DateTime.Now.AddSeconds(1);
-            Esperar(() => DateTime.Now > aplicada);
+            Bombear(1000);
 
-            ultimaActividad.SetValue(this.menu, DateTimeOffset.Now.ToUnixTimeMilliseconds());
+            Fijar(this.menu, "tiempoUltimaActividad", DateTimeOffset.Now.ToUnixTimeMilliseconds());
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
             Esperar(() => Abierta<TiempoInactivo>() != null);
             ((Button)Abierta<TiempoInactivo>().Controls["boton_1"]).PerformClick();

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using AlriVia.Properties;
 using Microsoft.Win32;
@@ -73,15 +72,14 @@ namespace AlriVia.Tests
         {
             SesionIniciada();
             this.AbrirMenu();
-            FieldInfo ultimaActividad = typeof(Menu).GetField("tiempoUltimaActividad", BindingFlags.NonPublic | BindingFlags.Instance);
-            ultimaActividad.SetValue(this.menu, 0L);
-            typeof(Menu).GetField("estaEnParada", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this.menu, true);
+            Fijar(this.menu, "tiempoUltimaActividad", 0L);
+            Fijar(this.menu, "estaEnParada", true);
             int x = 0;
 
             Esperar(() =>
             {
                 Process.Start("xdotool", "mousemove " + (x += 10) + " 10").WaitForExit();
-                return (long)ultimaActividad.GetValue(this.menu) > 0;
+                return (long)Campo(this.menu, "tiempoUltimaActividad") > 0;
             });
             Llamar(this.menu, "LanzarAccionesTimerPrincipal", this.menu, EventArgs.Empty);
 
