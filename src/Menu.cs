@@ -236,7 +236,7 @@ namespace AlriVia
 
         /// <summary>
         /// Skipped entirely while paused. It keeps only today's entry in the stored dictionary,
-        /// saves it, then posts it in the background. The reply is applied later on another thread.
+        /// saves it, then posts it in the background. The reply is applied later on this thread.
         /// </summary>
         private void ActualizarClienteServidor()
         {
@@ -264,28 +264,26 @@ namespace AlriVia
 
                 if (Settings.Default["usr_hash"].ToString() != "")
                 {
-                    // The hash is read here, before Task.Run, so the background call uses the
+                    // The hash is read here, before the call, so the background call uses the
                     // value current at this moment.
                     string usrHash = Settings.Default["usr_hash"].ToString();
                     // The task is not awaited. This method returns before the server answers, and
                     // exceptions from the sync stay inside the task.
-                    Task.Run(async () =>
-                    {
-                        await this.SsincronizarClienteServidor(usrHash, diccionarioTiempoTotalString);
-                    });
+                    _ = this.SsincronizarClienteServidor(usrHash, diccionarioTiempoTotalString);
 
                 }
             }
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread started by Task.Run, so UI work has to go through Invoke.
-        /// Only an explicit "error": "No" counts as success. A missing key is treated as an error
-        /// and nothing from the reply is applied.
+        /// The request runs on a thread-pool thread; the reply is applied on the caller's thread,
+        /// the UI thread, where the timers also change the pauses, settings and counter. Only an
+        /// explicit "error": "No" counts as success. A missing key is treated as an error and
+        /// nothing from the reply is applied.
         /// </summary>
         private async Task SsincronizarClienteServidor(string usrHash, string diccionarioTiempoTotalString)
         {
-            string sincronizar = await this.recogidaDatos.SincronizarClienteServidor(usrHash, diccionarioTiempoTotalString);
+            string sincronizar = await Task.Run(() => this.recogidaDatos.SincronizarClienteServidor(usrHash, diccionarioTiempoTotalString));
             string result = sincronizar;
             Dictionary<string, object> resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
 
@@ -364,8 +362,8 @@ namespace AlriVia
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. Only "error": "No" applies the reply. Any other reply
-        /// shows the new-day notice unless paused.
+        /// The reply is applied on the caller's thread. Only "error": "No" applies the reply. Any
+        /// other reply shows the new-day notice unless paused.
         /// </summary>
         private async Task OobtenerDatosDia(string usrHash)
         {
@@ -505,10 +503,7 @@ namespace AlriVia
                 string usrHash = Settings.Default["usr_hash"].ToString();
                 // OobtenerDatosDia may replace todayStartDate and the project state once the
                 // server answers.
-                Task.Run(async () =>
-                {
-                    await this.OobtenerDatosDia(usrHash);
-                });
+                _ = this.OobtenerDatosDia(usrHash);
 
                 string titulo = lang.GetString("notif_new_day_titulo", System.Globalization.CultureInfo.CurrentCulture) + " " + this.today;
                 string msg = lang.GetString("notif_new_day_detail", System.Globalization.CultureInfo.CurrentCulture) + " " + DateTime.Now.ToString("HH:mm:ss");
@@ -1355,10 +1350,7 @@ namespace AlriVia
                     if (!this.ComprobarNuevoDia())
                     {
                         string usrHash = Settings.Default["usr_hash"].ToString();
-                        Task.Run(async () =>
-                        {
-                            await this.ObtenerParadasDia(usrHash);
-                        });
+                        _ = this.ObtenerParadasDia(usrHash);
                     }
 
                     // The flag is cleared on this thread after the background fetch has started.

@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AlriVia.Properties;
 using Newtonsoft.Json.Linq;
@@ -48,13 +50,19 @@ namespace AlriVia.Tests
             string inicio = (Ahora - 600).ToString();
             this.servicio = new Servicio(Hoy(proyectos: new JObject { ["11-" + inicio] = new JObject { ["pro_id"] = "11", ["pro_tiem_fecha_ini"] = inicio } }));
             SesionIniciada();
+            // The reply is applied on the thread of the timers, which change the same settings.
+            int hilo = 0;
+            SettingChangingEventHandler anotar = (sender, e) => hilo = e.SettingName == "actividades" ? Thread.CurrentThread.ManagedThreadId : hilo;
+            Settings.Default.SettingChanging += anotar;
             this.AbrirMenu();
 
             ToolStripMenuItem proyectos = this.Proyectos();
+            Settings.Default.SettingChanging -= anotar;
 
             Assert.Equal("Diseño", ((ToolStripMenuItem)proyectos.DropDownItems["pro_item_10"]).DropDownItems[0].Text);
             Assert.Equal("Proyecto Web\n\t └ Subproyecto Diseño", proyectos.Text);
             Assert.Contains("Comida", Settings.Default.actividades);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, hilo);
         }
 
         [Fact]
