@@ -66,7 +66,19 @@ namespace AlriVia
                     // Call as Task, this method will continue in CheckLogin(user, pass) in form of Task
                     _ = Task.Run(async () =>
                     {
-                        await this.CheckLogin(user, pass);
+                        try
+                        {
+                            await this.CheckLogin(user, pass);
+                        }
+                        catch (Exception)
+                        {
+                            // A reply that is not the service's JSON, or a failure that Conexion
+                            // does not turn into one, shows the generic error text.
+                            this.Invoke(new Action(() =>
+                            {
+                                this.ShowAlert(this.errorText);
+                            }));
+                        }
                     });
                 }
                 else

@@ -202,14 +202,19 @@ namespace AlriVia.Tests
             preparar?.Invoke(datos);
             File.WriteAllText(this.Datos, datos.ToString());
 
+            int puerto = PuertoLibre();
+            this.proceso = Process.Start(new ProcessStartInfo("mono", "TimeService.exe " + puerto + " \"" + this.Datos + "\"") { UseShellExecute = false, WorkingDirectory = carpeta, RedirectStandardOutput = true });
+            Prueba.Esperar(() => this.Escucha(puerto));
+            Settings.Default["url_servicio"] = "http://127.0.0.1:" + puerto + "/app/servicio.php";
+        }
+
+        public static int PuertoLibre()
+        {
             TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
             libre.Start();
             int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
             libre.Stop();
-
-            this.proceso = Process.Start(new ProcessStartInfo("mono", "TimeService.exe " + puerto + " \"" + this.Datos + "\"") { UseShellExecute = false, WorkingDirectory = carpeta, RedirectStandardOutput = true });
-            Prueba.Esperar(() => this.Escucha(puerto));
-            Settings.Default["url_servicio"] = "http://127.0.0.1:" + puerto + "/app/servicio.php";
+            return puerto;
         }
 
         public JObject Leer()

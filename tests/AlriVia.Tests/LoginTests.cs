@@ -1,5 +1,8 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
 using AlriVia.Properties;
 using Xunit;
@@ -37,13 +40,30 @@ namespace AlriVia.Tests
         }
 
         [Fact]
-        public void UnreachableServiceShowsAnErrorAndEnablesTheButtonAgain()
+        public void UnreachableServiceOrAReplyThatIsNotJsonShowsAnErrorAndEnablesTheButtonAgain()
         {
             Login login = this.AbrirLogin();
 
             Assert.Equal(Texto("login_error_3"), Pulsar(login, "ana", "ana123"));
             Assert.True(((Button)Campo(login, "loginButton")).Enabled);
             Assert.Equal("", Settings.Default.usr_hash);
+
+            // A web server's error page where the service should answer.
+            using (HttpListener pagina = new HttpListener())
+            {
+                pagina.Prefixes.Add("http://127.0.0.1:" + Servicio.PuertoLibre() + "/");
+                pagina.Start();
+                Settings.Default["url_servicio"] = pagina.Prefixes.First() + "app/servicio.php";
+                pagina.BeginGetContext(r =>
+                {
+                    HttpListenerResponse respuesta = pagina.EndGetContext(r).Response;
+                    respuesta.StatusCode = 500;
+                    respuesta.Close(Encoding.UTF8.GetBytes("<html><body>Error</body></html>"), false);
+                }, null);
+
+                Assert.Equal(Texto("login_error_3"), Pulsar(login, "ana", "ana123"));
+            }
+            Assert.True(((Button)Campo(login, "loginButton")).Enabled);
         }
 
         [Fact]
