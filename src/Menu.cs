@@ -62,6 +62,7 @@ namespace AlriVia
         private bool infoOpen;
         private bool prefOpen;
         private bool menuProyectosGenerado;
+        private string proyectosGenerados;
         /// <summary>
         /// True while idle. Counting, syncing and pause processing are skipped while it is set.
         /// </summary>
@@ -1012,6 +1013,14 @@ namespace AlriVia
             {
                 this.proyectosItem.Enabled = true;
                 this.listProyectos = this.SetProjectList(resultTotal["proyectos"]);
+                // A list other than the one the menu was built from (another user's, or changed
+                // on the server) replaces its entries.
+                if (resultTotal["proyectos"].ToString() != this.proyectosGenerados)
+                {
+                    this.proyectosGenerados = resultTotal["proyectos"].ToString();
+                    this.proyectosItem.DropDownItems.Clear();
+                    this.menuProyectosGenerado = false;
+                }
                 if (this.listProyectos.Count > 0)
                 {
                     this.SetSelectedProyectoItem();
@@ -1025,8 +1034,8 @@ namespace AlriVia
 
         private void SetSelectedProyectoItem()
         {
-            // The menu is built only from the first project list. Later lists update the selection
-            // and its text but not the entries.
+            // The menu is built once for each new project list. The same list again updates the
+            // selection and its text but not the entries.
             if (!this.menuProyectosGenerado)
             {
                 this.menuProyectosGenerado = true;

@@ -63,6 +63,14 @@ namespace AlriVia.Tests
             Assert.Equal("Proyecto Web\n\t └ Subproyecto Diseño", proyectos.Text);
             Assert.Contains("Comida", Settings.Default.actividades);
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, hilo);
+
+            // A project added on the server joins the menu at the next sync.
+            this.servicio.Dispose();
+            this.servicio = new Servicio(datos => datos["proyectos"]["30"] = new JObject { ["pro_id"] = "30", ["pro_padre"] = "0", ["pro_nombre"] = "Formación" });
+            Llamar(this.menu, "ActualizarClienteServidor");
+            Esperar(() => proyectos.DropDownItems.Count == 3);
+            Assert.Equal("Formación", proyectos.DropDownItems["pro_item_30"].Text);
+            Assert.Single(((ToolStripMenuItem)proyectos.DropDownItems["pro_item_10"]).DropDownItems);
         }
 
         [Fact]
