@@ -40,13 +40,13 @@ namespace AlriVia
             mt = new ManejoTiempo();
             paradaActual = mt.ObtenerParadaActual();
             // Both timestamps are needed to compute the idle span; without either one the dialog
-            // closes instead of showing dates.
+            // closes as soon as it is shown instead of showing dates.
             if (paradaActual.ContainsKey("lastWorkDateTimestamp") && paradaActual.ContainsKey("paradaFinishDateTimestamp"))
             {
                 SetFechas();
             }
             else {
-                Close();
+                this.Load += (sender, e) => Close();
             }
         }
 

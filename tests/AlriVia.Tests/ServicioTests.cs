@@ -148,6 +148,18 @@ namespace AlriVia.Tests
         }
 
         [Fact]
+        public void IdleWindowWithoutACurrentPauseClosesAtOnce()
+        {
+            SesionIniciada();
+            this.AbrirMenu();
+
+            Llamar(this.menu, "AbrirVentanaTiempoInactivo");
+
+            Esperar(() => !(bool)Campo(this.menu, "tiempoInactivoOpen"));
+            Assert.Null(Abierta<TiempoInactivo>());
+        }
+
+        [Fact]
         public void ActivityThatIsNotWorkKeepsTheIdleSecondsOutAfterAnEarlierPause()
         {
             string inicio = (Ahora - 900).ToString();
