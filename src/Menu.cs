@@ -2128,6 +2128,8 @@ namespace AlriVia
             public IntPtr LowLevelProc(int nCode, IntPtr wParam, IntPtr lParam)
             {
                 bool handled = false;
+                // The next hook gets the code this one was called with.
+                int hookCode = nCode;
 
                 if (nCode == 0)
                 {
@@ -2163,7 +2165,7 @@ namespace AlriVia
 
                 // Returning 1 would swallow the input for other programs. Keyboard_Pressed and
                 // Mouse_Action never set Handled, so input is always passed on.
-                return handled ? (IntPtr)1 : CallNextHookEx(IntPtr.Zero, nCode, wParam, lParam);
+                return handled ? (IntPtr)1 : CallNextHookEx(IntPtr.Zero, hookCode, wParam, lParam);
             }
 
         }
