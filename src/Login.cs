@@ -263,6 +263,7 @@ namespace AlriVia
                 // full path.
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 rk.SetValue("Melrator", Application.ExecutablePath);
+                rk.Close();
             }
 
             if (Properties.Settings.Default["usr_notifications"].ToString() == "")

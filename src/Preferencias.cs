@@ -116,6 +116,7 @@ namespace AlriVia
             {
                 reg.SetValue("Melrator", Application.ExecutablePath);
             }
+            reg.Close();
 
             // The setting is saved even when the registry was left unchanged.
             SaveConfigValue("usr_open_on_login", tog );

@@ -65,6 +65,7 @@ namespace AlriVia
 
             if (noAbrirCuandoArranca)
                 rkey.DeleteValue("Melrator", false);
+            rkey.Close();
 
 
 
