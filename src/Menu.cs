@@ -270,7 +270,7 @@ namespace AlriVia
                     string usrHash = Settings.Default["usr_hash"].ToString();
                     // The task is not awaited. This method returns before the server answers, and
                     // exceptions from the sync stay inside the task.
-                    _ = this.SsincronizarClienteServidor(usrHash, diccionarioTiempoTotalString);
+                    _ = this.SincronizarClienteServidor(usrHash, diccionarioTiempoTotalString);
 
                 }
             }
@@ -282,10 +282,9 @@ namespace AlriVia
         /// explicit "error": "No" counts as success. A missing key is treated as an error and
         /// nothing from the reply is applied.
         /// </summary>
-        private async Task SsincronizarClienteServidor(string usrHash, string diccionarioTiempoTotalString)
+        private async Task SincronizarClienteServidor(string usrHash, string diccionarioTiempoTotalString)
         {
-            string sincronizar = await Task.Run(() => this.recogidaDatos.SincronizarClienteServidor(usrHash, diccionarioTiempoTotalString));
-            string result = sincronizar;
+            string result = await Task.Run(() => this.recogidaDatos.SincronizarClienteServidor(usrHash, diccionarioTiempoTotalString));
             Dictionary<string, object> resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
 
             string hasError = "Si";
@@ -366,10 +365,9 @@ namespace AlriVia
         /// The reply is applied on the caller's thread. Only "error": "No" applies the reply. Any
         /// other reply shows the new-day notice unless paused.
         /// </summary>
-        private async Task OobtenerDatosDia(string usrHash)
+        private async Task ObtenerDatosDia(string usrHash)
         {
-            string datosDia = await this.recogidaDatos.ObtenerDatosDia(usrHash, this.today);
-            string result = datosDia;
+            string result = await this.recogidaDatos.ObtenerDatosDia(usrHash, this.today);
             JObject resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(result);
 
             string hasError = "Si";
@@ -502,9 +500,9 @@ namespace AlriVia
             if (Settings.Default["usr_hash"].ToString() != "")
             {
                 string usrHash = Settings.Default["usr_hash"].ToString();
-                // OobtenerDatosDia may replace todayStartDate and the project state once the
+                // ObtenerDatosDia may replace todayStartDate and the project state once the
                 // server answers.
-                _ = this.OobtenerDatosDia(usrHash);
+                _ = this.ObtenerDatosDia(usrHash);
 
                 string titulo = lang.GetString("notif_new_day_titulo", System.Globalization.CultureInfo.CurrentCulture) + " " + this.today;
                 string msg = lang.GetString("notif_new_day_detail", System.Globalization.CultureInfo.CurrentCulture) + " " + DateTime.Now.ToString("HH:mm:ss");
@@ -1300,7 +1298,7 @@ namespace AlriVia
                 this.timerSincronizar.Tick += new EventHandler(this.ActualizarClienteServidor);
 
                 this.timerHorasMenuItem.Interval = TIMER_CRONO_INTERVAL;
-                this.timerHorasMenuItem.Tick += new EventHandler(this.ActualizarMenuHors);
+                this.timerHorasMenuItem.Tick += new EventHandler(this.ActualizarMenuHoras);
 
                 this.timersInicializados = true;
             }
@@ -1374,7 +1372,7 @@ namespace AlriVia
         /// The counter advances by one per tick, and only while not paused. Syncs may overwrite it.
         /// The int cast easily covers a day, which is 86400 s.
         /// </summary>
-        private void ActualizarMenuHors(Object Sender, EventArgs e)
+        private void ActualizarMenuHoras(Object Sender, EventArgs e)
         {
             if (!this.estaEnParada)
             {

@@ -58,7 +58,7 @@ namespace AlriVia.Tests
             Assert.NotNull(Campo(this.menu, "globalKeyboardHook"));
             Assert.NotNull(Campo(this.menu, "globalMouseHook"));
             Assert.True(Item("horasTrabajadasToolStripMenuItem").Available);
-            Llamar(this.menu, "ActualizarMenuHors", this.menu, EventArgs.Empty);
+            Llamar(this.menu, "ActualizarMenuHoras", this.menu, EventArgs.Empty);
             Assert.Equal("Datos de hoy 00:01:41", Item("horasTrabajadasToolStripMenuItem").Text);
         }
 
@@ -99,7 +99,7 @@ namespace AlriVia.Tests
             JObject parada = (JObject)ParadasDeHoy()[(ultimaActividad / 1000).ToString()];
             Assert.Equal("Si", (string)parada["contieneRetraso"]);
             Assert.Null(parada["paradaFinishDateTimestamp"]);
-            Llamar(this.menu, "ActualizarMenuHors", this.menu, EventArgs.Empty);
+            Llamar(this.menu, "ActualizarMenuHoras", this.menu, EventArgs.Empty);
             Assert.Equal(3300L, (long)Campo(this.menu, "todaySeconds"));
         }
 
