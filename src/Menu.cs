@@ -523,7 +523,7 @@ namespace AlriVia
         {
             this.diccionarioTiempoTotal = this.timeFunctions.CargarDiccionarioTotal();
 
-            Dictionary<string, object> diaInMinutes = new Dictionary<string, object>();
+            Dictionary<string, object> diaTiempos = new Dictionary<string, object>();
 
 
             try
@@ -534,7 +534,7 @@ namespace AlriVia
                     string savedDiaString = Newtonsoft.Json.JsonConvert.SerializeObject(diccionarioTiempoTotal[this.today]);
                     if (savedDiaString != null && savedDiaString.Length > 0)
                     {
-                        diaInMinutes = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(savedDiaString);
+                        diaTiempos = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(savedDiaString);
                     }
                 }
             }
@@ -547,12 +547,12 @@ namespace AlriVia
             long lastWorkDateTimestamp = this.lastWorkDate / 1000;
 
 
-            diaInMinutes["todaySeconds"] = this.todaySeconds.ToString();
-            diaInMinutes["todayStartDateTimestamp"] = todayStartDateTimestamp.ToString();
-            diaInMinutes["todayStartDate"] = this.todayStartDate.ToString();
-            diaInMinutes["lastWorkDateTimestamp"] = lastWorkDateTimestamp.ToString();
-            diaInMinutes["lastWorkDate"] = this.lastWorkDate.ToString();
-            diccionarioTiempoTotal[today] = diaInMinutes;
+            diaTiempos["todaySeconds"] = this.todaySeconds.ToString();
+            diaTiempos["todayStartDateTimestamp"] = todayStartDateTimestamp.ToString();
+            diaTiempos["todayStartDate"] = this.todayStartDate.ToString();
+            diaTiempos["lastWorkDateTimestamp"] = lastWorkDateTimestamp.ToString();
+            diaTiempos["lastWorkDate"] = this.lastWorkDate.ToString();
+            diccionarioTiempoTotal[today] = diaTiempos;
             string diccionarioTiempoTotalString = Newtonsoft.Json.JsonConvert.SerializeObject(this.diccionarioTiempoTotal);
             this.SaveConfigValue("diccionarioTiempoTotal", diccionarioTiempoTotalString);
         }
@@ -989,9 +989,9 @@ namespace AlriVia
         /// Runs on the UI thread. segundosTotalesDia replaces the local counter. The projects item
         /// is enabled only when the reply carries proyectos.
         /// </summary>
-        private void ActualizarProyectos(string resulTotal)
+        private void ActualizarProyectos(string result)
         {
-            JObject resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(resulTotal);
+            JObject resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(result);
 
             if (resultTotal["segundosTotalesDia"] != null)
             {
@@ -1229,15 +1229,15 @@ namespace AlriVia
                         string proyectoString = Newtonsoft.Json.JsonConvert.SerializeObject(diccionarioProyectos[diccionarioProyecto.Key]);
                         if (proyectoString != null && proyectoString.Length > 0)
                         {
-                            Dictionary<string, object> diccionarioProyecario = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(proyectoString);
-                            Dictionary<string, object> diccionarioProyectoDiariCloseNow = new Dictionary<string, object>();
+                            Dictionary<string, object> diccionarioProyectoDiario = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(proyectoString);
+                            Dictionary<string, object> diccionarioProyectoDiarioCerrado = new Dictionary<string, object>();
 
-                            foreach (KeyValuePair<string, object> proyectoDia in diccionarioProyecario)
+                            foreach (KeyValuePair<string, object> proyectoDia in diccionarioProyectoDiario)
                             {
-                                string proyectoProyectoDiariString = Newtonsoft.Json.JsonConvert.SerializeObject(diccionarioProyecario[proyectoDia.Key]);
-                                if (proyectoProyectoDiariString != null && proyectoProyectoDiariString.Length > 0)
+                                string proyectoDiarioString = Newtonsoft.Json.JsonConvert.SerializeObject(diccionarioProyectoDiario[proyectoDia.Key]);
+                                if (proyectoDiarioString != null && proyectoDiarioString.Length > 0)
                                 {
-                                    Dictionary<string, string> proyectoDiarioTemp = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(proyectoProyectoDiariString);
+                                    Dictionary<string, string> proyectoDiarioTemp = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(proyectoDiarioString);
 
                                     if (!proyectoDiarioTemp.ContainsKey("finishDateTimestamp"))
                                     {
@@ -1245,10 +1245,10 @@ namespace AlriVia
 
                                         proyectoDiarioTemp["finishDateTimestamp"] = finishDateTimestamp.ToString();
                                     }
-                                    diccionarioProyectoDiariCloseNow[proyectoDia.Key] = proyectoDiarioTemp;
+                                    diccionarioProyectoDiarioCerrado[proyectoDia.Key] = proyectoDiarioTemp;
                                 }
                             }
-                            nuevaDiccionarioProyectos[diccionarioProyecto.Key] = diccionarioProyectoDiariCloseNow;
+                            nuevaDiccionarioProyectos[diccionarioProyecto.Key] = diccionarioProyectoDiarioCerrado;
                         }
                     }
 
@@ -1328,20 +1328,20 @@ namespace AlriVia
 
         private void LanzarAccionesTimerPrincipal(Object Sender, EventArgs e)
         {
-            long ticksUltimaActividad = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+            long tiempoActual = DateTimeOffset.Now.ToUnixTimeMilliseconds();
             if (!this.estaEnParada)
             {
                 if (!this.ComprobarNuevoDia())
                 {
                     // Both values are Unix milliseconds, so the gap is compared against 300000 ms,
                     // which is five minutes.
-                    if (ticksUltimaActividad - this.tiempoUltimaActividad >= TIEMPO_INACTIVIDAD)
+                    if (tiempoActual - this.tiempoUltimaActividad >= TIEMPO_INACTIVIDAD)
                     {
                         this.AnadirParada(true);
                     }
                     else
                     {
-                        this.lastWorkDate = ticksUltimaActividad;
+                        this.lastWorkDate = tiempoActual;
                         this.ActualizarDiccionarioTiempoTotal();
                     }
                     this.SaveConfigValue("todaySeconds", this.todaySeconds.ToString());
@@ -1352,7 +1352,7 @@ namespace AlriVia
             {
                 // While paused, input within the last five minutes ends the pause. The server's
                 // open pauses are then fetched so ProcesarParadas can close them or ask the user.
-                if (((ticksUltimaActividad - this.tiempoUltimaActividad) < TIEMPO_INACTIVIDAD))
+                if (((tiempoActual - this.tiempoUltimaActividad) < TIEMPO_INACTIVIDAD))
                 {
                     if (!this.ComprobarNuevoDia())
                     {
@@ -1846,7 +1846,7 @@ namespace AlriVia
                     extra = 3;
                 }
                 ToolStripMenuItem tarjetaCI = new ToolStripMenuItem();
-                tarjetaCI.Name = "userTarjetaItem";
+                tarjetaCI.Name = "comTarjetaItem";
                 tarjetaCI.Size = new System.Drawing.Size(180, 22);
                 tarjetaCI.Text = rm.GetString("menu_comp_card");
                 tarjetaCI.Click += new System.EventHandler(this.ComTarjetaItem_Click);
