@@ -2044,16 +2044,16 @@ namespace AlriVia
                 this.windowsHookHandle = IntPtr.Zero;
                 this.hookProc = LowLevelProc;
 
-                int hT = WH_KEYBOARD_LL;
+                int idHook = WH_KEYBOARD_LL;
                 if (this.hookType == MOUSE_TYPE)
                 {
-                    hT = WH_MOUSE_LL;
+                    idHook = WH_MOUSE_LL;
                 }
 
                 this.user32LibraryHandle = LoadLibrary("User32");
                 // Thread id 0 makes the hook global. hookProc is held in a field so the delegate
                 // stays alive as long as the hook.
-                this.windowsHookHandle = SetWindowsHookEx(hT, this.hookProc, this.user32LibraryHandle, 0);
+                this.windowsHookHandle = SetWindowsHookEx(idHook, this.hookProc, this.user32LibraryHandle, 0);
 
                 if (this.user32LibraryHandle == IntPtr.Zero)
                 {
@@ -2126,13 +2126,6 @@ namespace AlriVia
             public IntPtr LowLevelProc(int nCode, IntPtr wParam, IntPtr lParam)
             {
                 bool handled = false;
-                // The next hook gets the code this one was called with.
-                int hookCode = nCode;
-
-                if (nCode == 0)
-                {
-                    nCode = MOUSE_TYPE;
-                }
 
                 int keyState = wParam.ToInt32();
                 // Only wParam values listed in State raise an event; all other messages pass
@@ -2163,7 +2156,7 @@ namespace AlriVia
 
                 // Returning 1 would swallow the input for other programs. Keyboard_Pressed and
                 // Mouse_Action never set Handled, so input is always passed on.
-                return handled ? (IntPtr)1 : CallNextHookEx(IntPtr.Zero, hookCode, wParam, lParam);
+                return handled ? (IntPtr)1 : CallNextHookEx(IntPtr.Zero, nCode, wParam, lParam);
             }
 
         }
