@@ -65,7 +65,7 @@ namespace AlriVia
             var diccionarioTotal = CargarDiccionarioTotal();
             diccionarioTotal[fechaHoy] = diccionarioDiaActual;
             // Every save rewrites the entire history string.
-            SaveConfigValue("diccionarioTiempoTotal", JsonConvert.SerializeObject(diccionarioTotal).ToString());
+            SaveConfigValue("diccionarioTiempoTotal", JsonConvert.SerializeObject(diccionarioTotal));
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace AlriVia
                     var parsedDict =
                         JsonConvert.DeserializeObject<Dictionary<string, object>>(valor);
 
-                    var diccionarioProyecto = new Dictionary<string, string>
+                    var diccionarioParada = new Dictionary<string, string>
                     {
                         { "contieneRetraso", "No" },
                         { "lastWorkDateTimestamp", fechaInicioTimeStamp },
@@ -213,7 +213,7 @@ namespace AlriVia
                     if (parsedDict.ContainsKey(fechaInicioTimeStamp))
                         parsedDict.Remove(fechaInicioTimeStamp);
 
-                    parsedDict[fechaInicioTimeStamp] = diccionarioProyecto;
+                    parsedDict[fechaInicioTimeStamp] = diccionarioParada;
 
                     // Both fields mark the same instant. lastWorkDateTimestamp is in seconds and
                     // lastWorkDate is in milliseconds.
@@ -260,7 +260,7 @@ namespace AlriVia
             var dateTimestampAhora = DateTimeOffset.Now.ToUnixTimeMilliseconds();
             var dateTimestampLastTime = dateTimestampAhora / 1000; // segundos
 
-            var diccionarioProyecto = new Dictionary<string, string>
+            var diccionarioParada = new Dictionary<string, string>
             {
                 { "contieneRetraso", "No" },
                 { "lastWorkDateTimestamp", dateComienzoParada },
@@ -270,7 +270,7 @@ namespace AlriVia
 
             // Unlike CerrarParada, this creates the stop map when it is missing. It adds the stop
             // already closed, or overwrites one with the same start key.
-            parsedDictParadasDiarias[dateComienzoParada] = diccionarioProyecto;
+            parsedDictParadasDiarias[dateComienzoParada] = diccionarioParada;
 
             diccionarioDiaTotal["lastWorkDateTimestamp"] =
                 dateTimestampLastTime.ToString();
@@ -308,7 +308,7 @@ namespace AlriVia
 
             // A stop with no paradaFinishDateTimestamp counts as open for the check and close
             // methods.
-            var diccionarioProyecto = new Dictionary<string, string>
+            var diccionarioParada = new Dictionary<string, string>
             {
                 { "contieneRetraso", "No" },
                 { "lastWorkDateTimestamp", dateComienzoParada.ToString() }
@@ -317,11 +317,11 @@ namespace AlriVia
             // A type of 0 leaves act_id out of the record.
             if (tipoParada != 0)
             {
-                diccionarioProyecto["act_id"] = tipoParada.ToString();
+                diccionarioParada["act_id"] = tipoParada.ToString();
             }
 
             // The start stamp is the key, so a second stop with the same start replaces the first.
-            parsedDictParadasDiarias[dateComienzoParada.ToString()] = diccionarioProyecto;
+            parsedDictParadasDiarias[dateComienzoParada.ToString()] = diccionarioParada;
 
 
             diccionarioDiaTotal["diccionarioParadasDiarias"] = parsedDictParadasDiarias;
@@ -505,11 +505,9 @@ namespace AlriVia
         {
             // The given dictionary is changed in place and returned as the same instance. Keys not
             // present are ignored. Every item in keys must be a string or the foreach cast throws.
-            var response = diccionario;
+            foreach (string keyAEliminar in keys) diccionario.Remove(keyAEliminar);
 
-            foreach (string keyAEliminar in keys) response.Remove(keyAEliminar);
-
-            return response;
+            return diccionario;
         }
 
         public long SegundosActualizar()
