@@ -62,17 +62,17 @@ namespace AlriVia
             // An empty setting leaves listActividades null, so SetOptions draws no buttons.
             if (Properties.Settings.Default["actividades"].ToString() != "")
             {
-                string _actividades = Properties.Settings.Default["actividades"].ToString();
+                string actividades = Properties.Settings.Default["actividades"].ToString();
                 listActividades = new List<Actividad>();
                 // The setting holds a JSON object whose keys are ignored; each value is
                 // re-serialized and parsed as a JObject for Actividad.SetActividad.
-                var tempx = JsonConvert.DeserializeObject<Dictionary<string, object>>(_actividades);
-                foreach (KeyValuePair<string, object> item2 in tempx)
+                var diccionarioActividades = JsonConvert.DeserializeObject<Dictionary<string, object>>(actividades);
+                foreach (KeyValuePair<string, object> item in diccionarioActividades)
                 {
-                    var obj3 = JsonConvert.DeserializeObject<JObject>(JsonConvert.SerializeObject(item2.Value));
+                    var actividadJson = JsonConvert.DeserializeObject<JObject>(JsonConvert.SerializeObject(item.Value));
 
                     Actividad act = new Actividad();
-                    act.SetActividad(obj3);
+                    act.SetActividad(actividadJson);
                     listActividades.Add(act);
                 }
 
@@ -103,7 +103,7 @@ namespace AlriVia
             int nextY = (msglabel.Location.Y + msglabel.Height) + 20;
             int nextX = 140;
             for (int i = 0; i < listActividades.Count; i++) {
-                // Buton_Action splits this name on '_' and acts only on exactly two parts, so an
+                // Boton_Action splits this name on '_' and acts only on exactly two parts, so an
                 // Id containing '_' makes the button do nothing.
                 Button myButton = new Button
                 {
@@ -114,7 +114,7 @@ namespace AlriVia
                     Height = 35,
                     Text = listActividades[i].Text
                 };
-                myButton.Click += new EventHandler(Buton_Action);
+                myButton.Click += new EventHandler(Boton_Action);
                 this.Controls.Add(myButton);
 
                 nextY += myButton.Height + 10;
@@ -125,18 +125,15 @@ namespace AlriVia
         private void SetFechas() {
             // Timestamps are Unix seconds; for example, 1000 and 1900 give seconds = 900.
             lastWorkDateTimestamp = long.Parse(paradaActual["lastWorkDateTimestamp"]);
-            long paradaFinishTimestap = long.Parse(paradaActual["paradaFinishDateTimestamp"]);
-            seconds = paradaFinishTimestap - lastWorkDateTimestamp;
-            int secondsInt = (int)seconds;
-            timeCompleto = new ManejoTiempo().CastSecondsToString(secondsInt);
+            long paradaFinishTimestamp = long.Parse(paradaActual["paradaFinishDateTimestamp"]);
+            seconds = paradaFinishTimestamp - lastWorkDateTimestamp;
+            timeCompleto = new ManejoTiempo().CastSecondsToString((int)seconds);
 
-            DateTime exacta;
             // The epoch DateTime has Unspecified kind, which ToLocalTime treats as UTC, so
             // timeHora shows the local clock time.
             DateTime finalDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             finalDate = finalDate.AddSeconds(lastWorkDateTimestamp);
-            exacta = finalDate.ToLocalTime();
-            timeHora = exacta.ToString("HH:mm");
+            timeHora = finalDate.ToLocalTime().ToString("HH:mm");
         }
 
         // ----------------------------------- EVENTOS ------------------------------------
@@ -154,9 +151,9 @@ namespace AlriVia
             }
         }
 
-        private void Buton_Action(object sender, EventArgs e) {
+        private void Boton_Action(object sender, EventArgs e) {
             string[] parts = ((Button)sender).Name.Split('_');
-            bool optional = true;
+            bool guardarSegundos = true;
             // A matching activity with Parada "N" keeps the idle seconds from being stored; any
             // other activity, or no match, stores them.
             if (parts.Length == 2) {
@@ -166,12 +163,12 @@ namespace AlriVia
                     {
                         if (ac.Parada == "N")
                         {
-                            optional = false;
+                            guardarSegundos = false;
                         }
                     }
                 }
 
-                if (optional) {
+                if (guardarSegundos) {
                     try
                     {
                         Properties.Settings.Default["actualizarSegundos"] = seconds.ToString();
@@ -179,11 +176,11 @@ namespace AlriVia
                     }
                     catch (System.Configuration.SettingsPropertyNotFoundException s)
                     {
-                    Console.WriteLine("Error al guardar variable Buton_Action TiempoInactivo 1 " + s.Message);
+                    Console.WriteLine("Error al guardar variable Boton_Action TiempoInactivo 1 " + s.Message);
                     }
                     catch (Exception ex)
                     {
-                    Console.WriteLine("Error al guardar variable Buton_Action TiempoInactivo 2 " + ex.Message);
+                    Console.WriteLine("Error al guardar variable Boton_Action TiempoInactivo 2 " + ex.Message);
                     }
                 }
 
