@@ -108,9 +108,9 @@ namespace AlriVia
         {
             var isError = true;
             this.errorText = this.lang.GetString("login_error_3", CultureInfo.CurrentCulture);
-            RecogidaDatos ir = new RecogidaDatos();
+            RecogidaDatos recogidaDatos = new RecogidaDatos();
 
-            string json = await ir.Login(user, pass);
+            string json = await recogidaDatos.Login(user, pass);
             dynamic joLogin = JObject.Parse(json);
 
             // Success needs both "error" and "usr_hash" in the reply, with "error" not equal to
@@ -177,55 +177,54 @@ namespace AlriVia
                 this.SaveConfigValue("lastWorkDate", currentTimeStamp);
                 this.SaveConfigValue("todaySeconds", "0");
 
+                // A field the server omits leaves its previously stored value untouched.
+                string valor;
                 if (jo.usr_email != null)
                 {
-                    // From here the variable holds each optional field in turn; the hash itself
-                    // was already saved above. A field the server omits leaves its previously
-                    // stored value untouched.
-                    usr_hash = jo.usr_email;
-                    this.SaveConfigValue("email_usuario", usr_hash);
+                    valor = jo.usr_email;
+                    this.SaveConfigValue("email_usuario", valor);
                 }
 
                 if (jo.md5_usr_email != null)
                 {
-                    usr_hash = jo.md5_usr_email;
-                    this.SaveConfigValue("email_usuario_md5", usr_hash);
+                    valor = jo.md5_usr_email;
+                    this.SaveConfigValue("email_usuario_md5", valor);
                 }
 
                 if (jo.emp_nombre != null)
                 {
-                    usr_hash = jo.emp_nombre;
-                    this.SaveConfigValue("usuario_empresa_nombre", usr_hash);
+                    valor = jo.emp_nombre;
+                    this.SaveConfigValue("usuario_empresa_nombre", valor);
                 }
 
                 if (jo.emp_hash != null)
                 {
-                    usr_hash = jo.emp_hash;
-                    this.SaveConfigValue("usuario_empresa_hash", usr_hash);
+                    valor = jo.emp_hash;
+                    this.SaveConfigValue("usuario_empresa_hash", valor);
                 }
 
                 if (jo.emp_nombre_completo != null)
                 {
-                    usr_hash = jo.emp_nombre_completo;
-                    this.SaveConfigValue("usuario_empresa_nombre_completo", usr_hash);
+                    valor = jo.emp_nombre_completo;
+                    this.SaveConfigValue("usuario_empresa_nombre_completo", valor);
                 }
 
                 if (jo.usr_grupo != null)
                 {
-                    usr_hash = jo.usr_grupo;
-                    this.SaveConfigValue("usuario_grupo", usr_hash);
+                    valor = jo.usr_grupo;
+                    this.SaveConfigValue("usuario_grupo", valor);
                 }
 
                 if (jo.usr_vertarjeta != null)
                 {
-                    usr_hash = jo.usr_vertarjeta;
-                    this.SaveConfigValue("usuario_ver_tarjeta", usr_hash);
+                    valor = jo.usr_vertarjeta;
+                    this.SaveConfigValue("usuario_ver_tarjeta", valor);
                 }
 
                 if (jo.emp_vertarjeta != null)
                 {
-                    usr_hash = jo.emp_vertarjeta;
-                    this.SaveConfigValue("usuario_empresa_ver_tarjeta", usr_hash);
+                    valor = jo.emp_vertarjeta;
+                    this.SaveConfigValue("usuario_empresa_ver_tarjeta", valor);
                 }
                 
                 // Change to info form
@@ -327,8 +326,7 @@ namespace AlriVia
             // Re-enabled before the modal box blocks, so every error path leaves the button usable
             // again.
             loginButton.Enabled = true;
-            var buttons = MessageBoxButtons.OK;
-            _ = MessageBox.Show(msg, "", buttons);
+            _ = MessageBox.Show(msg, "", MessageBoxButtons.OK);
         }
 
         /// <summary>
