@@ -16,9 +16,9 @@ namespace AlriVia
         {
             // The out value is true only when this call created the mutex, so a second copy finds
             // it already present and exits before touching settings or the registry.
-            bool programExisted;
-            Mutex mutex = new Mutex(true, PROGRAM_MUTEX_NAME, out programExisted);
-            if (!programExisted) return;
+            bool mutexCreado;
+            Mutex mutex = new Mutex(true, PROGRAM_MUTEX_NAME, out mutexCreado);
+            if (!mutexCreado) return;
 
 
             //Recuperamos preferencias de usuario de la anterior versión.
@@ -41,13 +41,13 @@ namespace AlriVia
             // Any value other than "true" or "false" leaves the Run entry as it is.
             if (Properties.Settings.Default["usr_open_on_login"].ToString() != "")
             {
-                string optionUsrSeting = Properties.Settings.Default["usr_open_on_login"].ToString();
-                if (optionUsrSeting == "true")
+                string optionUsrSetting = Properties.Settings.Default["usr_open_on_login"].ToString();
+                if (optionUsrSetting == "true")
                 {
                     if (rkey.GetValue("Melrator") == null)
                           abrirCuandoArranca = true;
                 }
-                else if (optionUsrSeting == "false")
+                else if (optionUsrSetting == "false")
                 {
                     if(rkey.GetValue("Melrator") != null)
                             noAbrirCuandoArranca = true;
