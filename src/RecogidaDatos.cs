@@ -88,14 +88,14 @@ namespace AlriVia
             if (name.Length > 0)
             {
                 win_version = "";
-                var split = "";
-                string[] spliteado = name.Split(' ');
-                for (int i = 0; i < spliteado.Length; i++)
+                var separador = "";
+                string[] palabras = name.Split(' ');
+                for (int i = 0; i < palabras.Length; i++)
                 {
-                    if (spliteado[i] != "Microsoft" && spliteado[i] != "Windows")
+                    if (palabras[i] != "Microsoft" && palabras[i] != "Windows")
                     {
-                        win_version += (split + spliteado[i]);
-                        split = " ";
+                        win_version += (separador + palabras[i]);
+                        separador = " ";
                     }
                 }
             }
