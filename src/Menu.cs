@@ -346,8 +346,8 @@ namespace AlriVia
 
         private async Task ObtenerParadasDia(string usrHash)
         {
-            string pForzosa = await this.recogidaDatos.ObtenerParadasDia(usrHash);
-            Dictionary<string, object> resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(pForzosa);
+            string result = await this.recogidaDatos.ObtenerParadasDia(usrHash);
+            Dictionary<string, object> resultTotal = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
 
             string hasError = "Si";
             if (resultTotal.ContainsKey("error"))
