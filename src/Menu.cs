@@ -1013,9 +1013,10 @@ namespace AlriVia
                 this.listProyectos = this.SetProjectList(resultTotal["proyectos"]);
                 // A list other than the one the menu was built from (another user's, or changed
                 // on the server) replaces its entries.
-                if (resultTotal["proyectos"].ToString() != this.proyectosGenerados)
+                string proyectos = resultTotal["proyectos"].ToString();
+                if (proyectos != this.proyectosGenerados)
                 {
-                    this.proyectosGenerados = resultTotal["proyectos"].ToString();
+                    this.proyectosGenerados = proyectos;
                     this.proyectosItem.DropDownItems.Clear();
                     this.menuProyectosGenerado = false;
                 }
